@@ -1,6 +1,5 @@
 using BepInEx;
 using Landfall.TABS;
-using Landfall.TABS.AI.Components;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -4,10 +4,7 @@ using Landfall.TABS;
 using Landfall.TABS.GameState;
 using Landfall.TABS.Workshop;
 using MonkeyKing;
-using RewiredConsts;
-using S.SaveLoader.SLMAWorkshop;
 using System;
-using TheLand.ExtraTool;
 using UnityEngine;
 
 [HarmonyPatch(typeof(HealthHandler), "TakeDamage")]

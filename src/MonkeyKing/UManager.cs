@@ -9,7 +9,6 @@ using Landfall.TABS;
 using Landfall.TABS.UnitEditor;
 using SLMA.UPool;
 using BepInEx;
-using Steamworks;
 using FhpSLib;
 using System.IO;
 using System.Diagnostics;
@@ -17,9 +16,7 @@ using System.Security.Principal;
 using Object = System.Object;
 using Debug = UnityEngine.Debug;
 using UnityEngine.Events;
-using UnityEngine.Animations;
 using SLMA;
-using UnityEngine.Assertions.Must;
 using Landfall.TABS.Workshop;
 using HarmonyLib;
 using FhpSLib.BundleModCore;
@@ -57,8 +54,6 @@ namespace MonkeyKing
             }
             public static void Init(LandfallContentDatabase db) // Init Gameobjects that shouldn't be spawned as children!
             {
-                new Harmony("Mnokeyking").PatchAll();
-
                 using (Stream ModStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("monkeyking"))
                 {
                     AssetBundle mod1 = AssetBundle.LoadFromStream(ModStream);
@@ -354,7 +349,7 @@ namespace MonkeyKing
             }
 
             /// <summary>
-            /// This replaces the first material slot of the first renderer found, then stops. Every
+            /// This replaces material slot index of the first renderer that has one, then stops. Every
             /// other renderer keeps its material. Any TeamColor is destroyed first, so team
             /// recolouring cannot undo the new colour.
             /// </summary>
@@ -376,10 +371,9 @@ namespace MonkeyKing
                 for (int i = 0; i < renderer.Length; i++)
                 {
                     Material[] bm = renderer[i].materials;
-                    int index2 = 0;
-                    if (index2 < bm.Length)
+                    if (index < bm.Length)
                     {
-                        bm[index2] = mainmaterial;
+                        bm[index] = mainmaterial;
                         renderer[i].materials = bm;
                         break;
                     }
