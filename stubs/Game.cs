@@ -129,8 +129,7 @@ namespace Landfall.TABS.Workshop
 {
     public class CustomContentLoaderModIO
     {
-        public int refreshes;
-        public void QuickRefresh() => refreshes++;
+        public void QuickRefresh() { }
     }
 }
 

@@ -349,8 +349,10 @@ namespace UnityEngine
             if (obj is GameObject go)
             {
                 foreach (var t in go.GetComponentsInChildren<Transform>())
+                {
                     foreach (var c in t.gameObject.components) c.destroyed = true;
-                foreach (var t in go.GetComponentsInChildren<Transform>()) t.gameObject.destroyed = true;
+                    t.gameObject.destroyed = true;
+                }
                 go.transform.SetParent(null);
             }
             else if (obj is Component c && !(c is Transform)) c.gameObject.components.Remove(c);
@@ -604,7 +606,6 @@ namespace UnityEngine.Events
         public int ListenerCount => listeners.Count;
         public void AddListener(Action call) => listeners.Add(call);
         public void RemoveAllListeners() => listeners.Clear();
-        public void Invoke() { foreach (var call in listeners.ToArray()) call(); }
     }
 }
 
