@@ -13,12 +13,16 @@ using MonkeyKing;
 public class ScenesManager : MonoBehaviour
 {
     /// <summary>
-    /// Subscribes in the constructor, so each instance adds its own handler and the handler is
-    /// never removed.
+    /// Subscribes in the constructor, so each instance adds its own handler; OnDestroy removes it.
     /// </summary>
     public ScenesManager()
     {
         SceneManager.sceneLoaded += this.SceneLoaded;
+    }
+
+    private void OnDestroy()
+    {
+        SceneManager.sceneLoaded -= this.SceneLoaded;
     }
 
     public void SceneLoaded(Scene scene, LoadSceneMode loadSceneMode)

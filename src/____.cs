@@ -69,7 +69,7 @@ public class 火眼金睛 : Move
         foreach (Transform eye in eyes)
         {
             ChineseLibrary.颜色设置(eye.gameObject, target);
-            eye.gameObject.GetComponentInChildren<RangeWeapon>().Attack(eye.position, enemyTorso, (eye.position - enemyTorso.position).normalized);
+            eye.gameObject.GetComponentInChildren<RangeWeapon>().Attack(eye.position, enemyTorso, (enemyTorso.position - eye.position).normalized);
         }
         // Eyes keep the target colour for three seconds, which also sets the minimum gap between
         // attacks.

@@ -97,6 +97,7 @@ public class ComponentTests
         move.DoMove(null, torso, null);
         Engine.RunFrame();
         Assert.Equal(shots + 2, Shots());
+        Assert.All(Object.FindObjectsOfType<MoveTransform>().Where(m => m.name == "火眼金睛(Clone)"), m => Assert.Equal(Vector3.forward, m.velocity));
         Assert.All(pupils, p => Assert.Equal(new Color(2, 2, 0), Colour(p)));
         Engine.RunFor(3f);
         Assert.All(pupils, p => Assert.Equal(white, Colour(p)));
