@@ -9,16 +9,11 @@ public class 火眼金睛 : Move
 
     public Landfall.TABS.Unit unit;
 
-    public GameObject project;
+    public GameObject projectile;
 
-    public 火眼金睛()
-    {
+    public Color targetColor;
 
-    }
-
-    public Color target;
-
-    private Color org;
+    private Color originalColor;
 
     private void Start()
     {
@@ -38,12 +33,12 @@ public class 火眼金睛 : Move
             // Each pupil gets its own copy of the wizard staff's RangeWeapon, retargeted to spawn
             // this move's projectile and credited to the owning unit.
             FhpSLib.OtherLibrary.AddCopiedComponent<RangeWeapon>(eye.gameObject, SLMALoader.SDic["weapons"]["Leg_WizardStaff"].GetComponentInChildren<RangeWeapon>());
-            eye.gameObject.GetComponentInChildren<RangeWeapon>().ObjectToSpawn = project;
+            eye.gameObject.GetComponentInChildren<RangeWeapon>().ObjectToSpawn = projectile;
             eye.gameObject.GetComponentInChildren<RangeWeapon>().connectedData = GetComponentInParent<Landfall.TABS.Unit>().data;
             eye.gameObject.AddComponent<ShootPosition>();
             // Only the last eye's first material colour is kept, and every eye is restored to it
             // after the attack.
-            org = eye.gameObject.GetComponentInChildren<Renderer>().materials[0].color;
+            originalColor = eye.gameObject.GetComponentInChildren<Renderer>().materials[0].color;
         }
     }
     /// <summary>
@@ -65,18 +60,17 @@ public class 火眼金睛 : Move
     {
         // Waits in case DoMove fires before Start has built the eye array.
         yield return new WaitUntil(() => eyes != null);
-        (GetComponentInParent<Landfall.TABS.Unit>().data.head.GetComponentInChildren<GooglyEye>()).SetState(GooglyEye.EyeState.Open);
+        GetComponentInParent<Landfall.TABS.Unit>().data.head.GetComponentInChildren<GooglyEye>().SetState(GooglyEye.EyeState.Open);
         foreach (Transform eye in eyes)
         {
-            ChineseLibrary.颜色设置(eye.gameObject, target);
+            ChineseLibrary.颜色设置(eye.gameObject, targetColor);
             eye.gameObject.GetComponentInChildren<RangeWeapon>().Attack(eye.position, enemyTorso, (enemyTorso.position - eye.position).normalized);
         }
         // Eyes keep the target colour for three seconds, which also sets the minimum gap between
         // attacks.
         yield return new WaitForSeconds(3);
         foreach (Transform eye in eyes)
-            ChineseLibrary.颜色设置(eye.gameObject, org);
+            ChineseLibrary.颜色设置(eye.gameObject, originalColor);
         isattacking = false;
-        yield break;
     }
 }

@@ -86,7 +86,7 @@ public class ComponentTests
         }).ToArray();
         var move = Object.Instantiate(Plugin.Bundle.LoadAsset<GameObject>("火眼金睛发射"), unit.transform).GetComponent<火眼金睛>();
         Engine.RunFrame();
-        Assert.All(pupils, p => Assert.Same(move.project, p.GetComponent<RangeWeapon>().ObjectToSpawn));
+        Assert.All(pupils, p => Assert.Same(move.projectile, p.GetComponent<RangeWeapon>().ObjectToSpawn));
 
         int Shots() => Object.FindObjectsOfType<ProjectileEntity>().Count(p => p.name == "火眼金睛(Clone)");
         Color Colour(Transform pupil) => pupil.GetComponent<Renderer>().materials[0].color;

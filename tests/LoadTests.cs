@@ -22,8 +22,8 @@ public class LoadTests
         Assert.True(staff.GetComponent<WeaponTrail>() && staff.GetComponent<WeaponScaleChange>());
 
         var eyes = bundle.LoadAsset<GameObject>("火眼金睛发射").GetComponent<火眼金睛>();
-        Assert.Same(bundle.LoadAsset<GameObject>("火眼金睛"), eyes.project);
-        Assert.Equal(new Color(2, 2, 0), eyes.target);
+        Assert.Same(bundle.LoadAsset<GameObject>("火眼金睛"), eyes.projectile);
+        Assert.Equal(new Color(2, 2, 0), eyes.targetColor);
 
         GameObject humanoid = SLMALoader.SDic["bases"]["Humanoid"];
         var monkeyBase = bundle.LoadAsset<GameObject>("齐天大圣");

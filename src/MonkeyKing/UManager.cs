@@ -176,8 +176,8 @@ namespace MonkeyKing
                             // already set.
                             if (moditem.name == "火眼金睛发射")
                             {
-                                moditem.AddComponent<火眼金睛>().project = mod1.LoadAsset<GameObject>("火眼金睛");
-                                moditem.GetComponent<火眼金睛>().target = new Color(2,2,0);
+                                moditem.AddComponent<火眼金睛>().projectile = mod1.LoadAsset<GameObject>("火眼金睛");
+                                moditem.GetComponent<火眼金睛>().targetColor = new Color(2,2,0);
                             }
 
                     }
