@@ -19,7 +19,7 @@ public class WeaponScaleChange : MonoBehaviour
 
 	private void Start()
 	{
-		originalScale = base.transform.localScale;
+		originalScale = transform.localScale;
 		lastSwingTime = -cooldownTime;
 	}
 
@@ -40,23 +40,22 @@ public class WeaponScaleChange : MonoBehaviour
     private IEnumerator ScaleWeapon()
     {
         isScaling = true;
-        float num = 2f;
-        float num2 = 2.6f;
-        float num4;
-        for (float num3 = 0f; num3 < num / 2f; num3 += Time.deltaTime)
+        float duration = 2f;
+        float maxScale = 2.6f;
+        float progress;
+        for (float elapsed = 0f; elapsed < duration / 2f; elapsed += Time.deltaTime)
         {
-            num4 = num3 / (num / 2f);
-            base.transform.localScale = Vector3.Lerp(originalScale, originalScale * num2, num4);
+            progress = elapsed / (duration / 2f);
+            transform.localScale = Vector3.Lerp(originalScale, originalScale * maxScale, progress);
             yield return null;
         }
-        for (float num3 = num / 2f; num3 < num; num3 += Time.deltaTime)
+        for (float elapsed = duration / 2f; elapsed < duration; elapsed += Time.deltaTime)
         {
-            num4 = (num3 - num / 2f) / (num / 2f);
-            base.transform.localScale = Vector3.Lerp(originalScale * num2, originalScale, num4);
+            progress = (elapsed - duration / 2f) / (duration / 2f);
+            transform.localScale = Vector3.Lerp(originalScale * maxScale, originalScale, progress);
             yield return null;
         }
         isScaling = false;
-        yield break;
     }
 
     /// <summary>
