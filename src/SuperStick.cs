@@ -36,7 +36,7 @@ public class SuperStick : MonoBehaviour
     /// Countdown to the next hit; it only ticks while a target exists, so the first hit comes 1.2
     /// seconds of homing in, then every 0.2 seconds as TakeAttack resets it.
     /// </summary>
-    public float C = 1.2f;
+    public float attackCountdown = 1.2f;
     private void Update()
     {
         // Rotate the stick
@@ -46,12 +46,12 @@ public class SuperStick : MonoBehaviour
         FindNearestTarget();
         if (nearestTarget != null)
         {
-            C -= Time.deltaTime;
+            attackCountdown -= Time.deltaTime;
             Vector3 directionToTarget = nearestTarget.GetComponent<Landfall.TABS.Unit>().data.mainRig.transform.position - transform.position;
             directionToTarget.Normalize();
             // growthSpeed doubles as the travel speed, 30 units per second.
             transform.position += directionToTarget * growthSpeed * Time.deltaTime;
-            if (C <= 0)
+            if (attackCountdown <= 0)
                 StartCoroutine(TakeAttack());
         }
 
@@ -116,7 +116,7 @@ public class SuperStick : MonoBehaviour
                 }
             }
         }
-        C = 0.2f;
+        attackCountdown = 0.2f;
         yield break;
     }
 }
