@@ -15,7 +15,7 @@ namespace MonkeyKing
 	{
 		private void Awake()
 		{
-			base.StartCoroutine("call");
+			StartCoroutine("call");
 		}
 
 		/// <summary>
@@ -33,11 +33,11 @@ namespace MonkeyKing
 			// Harmony patches are applied only after UManager.Init, since the prefixes read
 			// UManager state such as the hit effect.
 			new Harmony(UManager.modname).PatchAll();
-			GOSLMA.EditWeapons.Add(new Action<GameObject, Team, Unit, MeleeWeapon, RangeWeapon, LandfallContentDatabase>(UManager.EditWeapons));
-			GOSLMA.EditClothes.Add(new Action<GameObject, CharacterItem, PropItemData, Unit, int, LandfallContentDatabase>(UManager.EditClothes));
-			GOSLMA.EditCombatMoves.Add(new Action<GameObject, int, Unit, LandfallContentDatabase>(UManager.EditCombatMoves));
-			GOSLMA.CodeAfterSpawn.Add(new Action<Unit, LandfallContentDatabase>(UManager.CodeAfterSpawn));
-			GOSLMA.EditProjectiles.Add(new Action<GameObject, ProjectileHit, Unit, LandfallContentDatabase>(UManager.EditProjectiles));
+			GOSLMA.EditWeapons.Add(UManager.EditWeapons);
+			GOSLMA.EditClothes.Add(UManager.EditClothes);
+			GOSLMA.EditCombatMoves.Add(UManager.EditCombatMoves);
+			GOSLMA.CodeAfterSpawn.Add(UManager.CodeAfterSpawn);
+			GOSLMA.EditProjectiles.Add(UManager.EditProjectiles);
 			// Edits every blueprint already loaded, including inactive assets that
 			// FindObjectsOfTypeAll also returns.
 			foreach (UnitBlueprint unitBlueprint in Resources.FindObjectsOfTypeAll<UnitBlueprint>())
@@ -47,7 +47,6 @@ namespace MonkeyKing
 			Debug.Log("Loaded " + UManager.modname + " Successfully");
 			Debug.Log(UManager.modname + "is made in SFT by NorriRo");
 			Debug.Log(UManager.modder + "wished you a pleasant trip");
-			yield break;
 		}
 	}
 }
