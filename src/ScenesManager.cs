@@ -31,13 +31,13 @@ public class ScenesManager : MonoBehaviour
         {
             // Takes the first root object that has a UnitEditorManager; if there is none, Find
             // returns null and the next call throws.
-            UnitEditorManager component = scene.GetRootGameObjects().ToList<GameObject>().Find((GameObject x) => x.GetComponent<UnitEditorManager>()).GetComponent<UnitEditorManager>();
+            UnitEditorManager component = scene.GetRootGameObjects().ToList().Find((GameObject x) => x.GetComponent<UnitEditorManager>()).GetComponent<UnitEditorManager>();
             List<UnitEditorManager.UnitBaseWrapper> list = component.UnitBases.ToList();
             foreach (Unit unit in UManager.bases)
             {
                 // Each added base gets its own blueprint cloned from the loader's "CustomWobbler"
                 // entry, with its UnitBase swapped for the unit's body.
-                UnitBlueprint unitBlueprint = SLMATool.CreateUnit("MoreContent Custom:" + unit.Entity.Name, (UnitBlueprint)((Dictionary<string, Dictionary<string, object>>)SLMALoader.SDic)["blueprints"]["CustomWobbler"], null, null);
+                UnitBlueprint unitBlueprint = SLMATool.CreateUnit("MoreContent Custom:" + unit.Entity.Name, (UnitBlueprint)SLMALoader.SDic["blueprints"]["CustomWobbler"], null, null);
                 unitBlueprint.UnitBase = unit.gameObject;
                 list.Add(new UnitEditorManager.UnitBaseWrapper
                 {
@@ -54,10 +54,10 @@ public class ScenesManager : MonoBehaviour
 		{
             // An empty "Core" root at the world origin holds the unlock object loaded from the
             // "Mod" bundle.
-            GameObject t = new GameObject();
-            t.name = "Core";
-            t.transform.position = Vector3.zero;
-            UnityEngine.Object.Instantiate(UManager.mod.GetAssetBundle("Mod").LoadAsset<GameObject>("Unlock"), t.transform);
+            GameObject core = new GameObject();
+            core.name = "Core";
+            core.transform.position = Vector3.zero;
+            UnityEngine.Object.Instantiate(UManager.mod.GetAssetBundle("Mod").LoadAsset<GameObject>("Unlock"), core.transform);
         }
     }
 }
