@@ -81,14 +81,14 @@ internal class TakeDamgePatch
 				{
 					damager.DealDamage(damage);
 				}
-				bool flag = true;
+				bool loseHealth = true;
 				// With the DLC active and the setting at 1, health only drops when
 				// ___isRestrictedInGameMode is set.
 				if (Bugs._DLC_ACTIVATED && ___m_bugUnitsDying.currentValue == 1)
 				{
-					flag = ___isRestrictedInGameMode;
+					loseHealth = ___isRestrictedInGameMode;
 				}
-				if (flag)
+				if (loseHealth)
 				{
 					___data.health -= damage;
 					// Health is capped at maxHealth with no lower bound, so it can fall below zero
@@ -141,7 +141,7 @@ internal class ProjectilePatch
                 // surface again.
                 ___trail.ignoredFrames = 3;
             }
-            UnityEngine.Object.Instantiate<GameObject>(UManager.hiteffect, sentHit.point, Quaternion.identity).GetComponentInChildren<ParticleSystem>().Play();
+            UnityEngine.Object.Instantiate(UManager.hiteffect, sentHit.point, Quaternion.identity).GetComponentInChildren<ParticleSystem>().Play();
             return false;
         }
         return true;
@@ -166,7 +166,7 @@ internal class WeaponPatch
 				if (__instance.GetComponentInParent<Unit>().Team != collision.gameObject.GetComponentInParent<Unit>().Team)
 				{
 					___meleeWeapon.StopSwing();
-					UnityEngine.Object.Instantiate<GameObject>(UManager.hiteffect, collision.contacts[0].point, Quaternion.identity).GetComponentInChildren<ParticleSystem>().Play();
+					UnityEngine.Object.Instantiate(UManager.hiteffect, collision.contacts[0].point, Quaternion.identity).GetComponentInChildren<ParticleSystem>().Play();
 				}
 			}
 		}
