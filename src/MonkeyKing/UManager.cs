@@ -56,11 +56,11 @@ namespace MonkeyKing
             {
                 using (Stream ModStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("monkeyking"))
                 {
-                    AssetBundle mod1 = AssetBundle.LoadFromStream(ModStream);
+                    AssetBundle bundle = AssetBundle.LoadFromStream(ModStream);
                     UManager.mod = SLMABundleMod.CreatSLMABundleMod("MonkeyKing","1.0");
-                    UManager.mod.AddAssetBundle("Mod", mod1);
-                    UManager.hiteffect = mod1.LoadAsset<GameObject>("弹反特效");
-                foreach (var moditem in mod1.LoadAllAssets<GameObject>())
+                    UManager.mod.AddAssetBundle("Mod", bundle);
+                    UManager.hiteffect = bundle.LoadAsset<GameObject>("弹反特效");
+                foreach (var moditem in bundle.LoadAllAssets<GameObject>())
                 {
                         Debug.Log(moditem.name);
                         // The GUID check keeps a second run of Init, or a GUID clash with existing
@@ -68,15 +68,13 @@ namespace MonkeyKing
                         if (moditem.GetComponent<WeaponItem>() &&
                          !HelpLibrary.m_weapons.ContainsKey(moditem.GetComponent<WeaponItem>().Entity.GUID))
                     {
-
-                        GameObject myevents = moditem.gameObject;
-                        if (myevents.name == "齐天大圣金箍棒")
+                        if (moditem.name == "齐天大圣金箍棒")
                         {
                             // Only the object named 齐天大圣金箍棒 gets the trail and scale components.
                             // It is matched by its exact name in the bundle, so renaming the asset
                             // silently drops them.
-                            myevents.AddComponent<WeaponTrail>();
-                            myevents.AddComponent<WeaponScaleChange>();
+                            moditem.AddComponent<WeaponTrail>();
+                            moditem.AddComponent<WeaponScaleChange>();
                         }
 
                         Dictionary<DatabaseID, GameObject> weapons = HelpLibrary.m_weapons;
@@ -102,9 +100,6 @@ namespace MonkeyKing
                         if (moditem.GetComponent<ProjectileEntity>() &&
                             !HelpLibrary.m_projectiles.ContainsKey(moditem.GetComponent<ProjectileEntity>().Entity.GUID))
                         {
-
-                            GameObject myevents = moditem.gameObject;
-                            
                             Dictionary<DatabaseID, GameObject> projs = HelpLibrary.m_projectiles;
                             projs.Add(moditem.GetComponentInChildren<ProjectileEntity>().Entity.GUID, moditem.gameObject);
                             HelpLibrary.m_projectiles = projs;
@@ -125,9 +120,6 @@ namespace MonkeyKing
                         if (moditem.GetComponent<PropItem>() &&
                          !HelpLibrary.m_characterProps.ContainsKey(moditem.GetComponent<PropItem>().Entity.GUID))
                     {
-
-                        GameObject myevents = moditem.gameObject;
-                        
                         Dictionary<DatabaseID, GameObject> props = HelpLibrary.m_characterProps;
                         props.Add(moditem.GetComponentInChildren<PropItem>().Entity.GUID, moditem.gameObject);
                         HelpLibrary.m_characterProps = props;
@@ -152,12 +144,9 @@ namespace MonkeyKing
                     if (moditem.GetComponent<SpecialAbility>() &&
                         !HelpLibrary.m_combatMoves.ContainsKey(moditem.GetComponent<SpecialAbility>().Entity.GUID))
                     {
-
-                        GameObject myevents = moditem.gameObject;
-                        
-                        Dictionary<DatabaseID, GameObject> props = HelpLibrary.m_combatMoves;
-                        props.Add(moditem.GetComponentInChildren<SpecialAbility>().Entity.GUID, moditem.gameObject);
-                        HelpLibrary.m_combatMoves = props;
+                        Dictionary<DatabaseID, GameObject> moves = HelpLibrary.m_combatMoves;
+                        moves.Add(moditem.GetComponentInChildren<SpecialAbility>().Entity.GUID, moditem.gameObject);
+                        HelpLibrary.m_combatMoves = moves;
 
                         Dictionary<DatabaseID, UnityEngine.Object> assetlist =
                             (Dictionary<DatabaseID, UnityEngine.Object>) typeof(AssetLoader)
@@ -176,7 +165,7 @@ namespace MonkeyKing
                             // already set.
                             if (moditem.name == "火眼金睛发射")
                             {
-                                moditem.AddComponent<火眼金睛>().projectile = mod1.LoadAsset<GameObject>("火眼金睛");
+                                moditem.AddComponent<火眼金睛>().projectile = bundle.LoadAsset<GameObject>("火眼金睛");
                                 moditem.GetComponent<火眼金睛>().targetColor = new Color(2,2,0);
                             }
 
@@ -189,10 +178,8 @@ namespace MonkeyKing
                     if (moditem.GetComponent<Unit>() &&
                          !HelpLibrary.m_unitBases.ContainsKey(moditem.GetComponent<Unit>().Entity.GUID))
                     {
-
-                        GameObject myevents = moditem.gameObject;
-                        if(myevents.GetComponentInChildren<TeamColor>())
-                        foreach (var team in myevents.GetComponentsInChildren<TeamColor>())
+                        if(moditem.GetComponentInChildren<TeamColor>())
+                        foreach (var team in moditem.GetComponentsInChildren<TeamColor>())
                         {
                                 // Only colours that were left empty are replaced. The per-renderer
                                 // material slot is saved and restored, because DeepCopyOf would
@@ -204,8 +191,8 @@ namespace MonkeyKing
                                         team.materialID = tempid;
                                 }
                         }
-                            if (myevents.GetComponentInChildren<EyeSpawner>())
-                            myevents.GetComponentInChildren<EyeSpawner>().eyeObject =
+                            if (moditem.GetComponentInChildren<EyeSpawner>())
+                            moditem.GetComponentInChildren<EyeSpawner>().eyeObject =
                                 SLMALoader.SDic["bases"]["Humanoid"].GetComponentInChildren<EyeSpawner>().eyeObject;
                         Dictionary<DatabaseID, GameObject> bases = HelpLibrary.m_unitBases;
                         // Every registered unit base is also kept in UManager.bases, so that list
@@ -233,12 +220,9 @@ namespace MonkeyKing
                     if (moditem.GetComponent<SpecialAbility>() &&
                         !HelpLibrary.m_combatMoves.ContainsKey(moditem.GetComponent<SpecialAbility>().Entity.GUID))
                     {
-
-                        GameObject myevents = moditem.gameObject;
-                        
-                        Dictionary<DatabaseID, GameObject> props = HelpLibrary.m_combatMoves;
-                        props.Add(moditem.GetComponentInChildren<SpecialAbility>().Entity.GUID, moditem.gameObject);
-                        HelpLibrary.m_combatMoves = props;
+                        Dictionary<DatabaseID, GameObject> moves = HelpLibrary.m_combatMoves;
+                        moves.Add(moditem.GetComponentInChildren<SpecialAbility>().Entity.GUID, moditem.gameObject);
+                        HelpLibrary.m_combatMoves = moves;
 
                         Dictionary<DatabaseID, UnityEngine.Object> assetlist =
                             (Dictionary<DatabaseID, UnityEngine.Object>) typeof(AssetLoader)
@@ -255,7 +239,7 @@ namespace MonkeyKing
                 }
                     // Sound categories from the bundle are appended to the live sound bank, never
                     // merged. Loading the same bundle twice therefore lists each category twice.
-                    foreach (var bundleobj in mod1.LoadAllAssets<SoundBank>())
+                    foreach (var bundleobj in bundle.LoadAllAssets<SoundBank>())
                     {
                         SoundBank sb = ServiceLocator.GetService<SoundPlayer>().soundBank;
                         List<SoundBankCategory> sblist = sb.Categories.ToList();
@@ -265,7 +249,7 @@ namespace MonkeyKing
                         }
                         sb.Categories = sblist.ToArray();
                     }
-                    Dictionary<DatabaseID, UnityEngine.Object> stream =
+                    Dictionary<DatabaseID, UnityEngine.Object> nonStreamableAssets =
 (Dictionary<DatabaseID, UnityEngine.Object>)typeof(AssetLoader)
         .GetField("m_nonStreamableAssets",
             BindingFlags.NonPublic | BindingFlags.Instance)
@@ -273,26 +257,26 @@ namespace MonkeyKing
                     // Voice bundles go into the content database's private voice map and into the
                     // loader map. The blueprint's voiceBundle set in Init2 is looked up through
                     // these maps.
-                    Dictionary<DatabaseID, VoiceBundle> soundbank = (Dictionary<DatabaseID, VoiceBundle>)typeof(LandfallContentDatabase)
+                    Dictionary<DatabaseID, VoiceBundle> voiceBundles = (Dictionary<DatabaseID, VoiceBundle>)typeof(LandfallContentDatabase)
                             .GetField("m_voiceBundles", BindingFlags.NonPublic | BindingFlags.Instance)
                             .GetValue(FhpSLib.HelpLibrary.landfallContentDatabase);
-                    foreach (var itemd in mod1.LoadAllAssets<VoiceBundle>())
+                    foreach (var voiceBundle in bundle.LoadAllAssets<VoiceBundle>())
                     {
                         // The voice map is guarded against duplicates, but the loader map below is
                         // not. A voice GUID already in the loader makes Add throw there.
-                        if(!soundbank.ContainsKey(itemd.Entity.GUID))
-                        soundbank.Add(itemd.Entity.GUID, itemd);
+                        if(!voiceBundles.ContainsKey(voiceBundle.Entity.GUID))
+                        voiceBundles.Add(voiceBundle.Entity.GUID, voiceBundle);
 
-                        stream.Add(itemd.Entity.GUID, itemd);
+                        nonStreamableAssets.Add(voiceBundle.Entity.GUID, voiceBundle);
                     }
                     typeof(LandfallContentDatabase)
                         .GetField("m_voiceBundles", BindingFlags.NonPublic | BindingFlags.Instance)
                         .SetValue(FhpSLib.HelpLibrary.landfallContentDatabase,
-                            soundbank);
+                            voiceBundles);
                         typeof(AssetLoader)
                             .GetField("m_nonStreamableAssets", BindingFlags.NonPublic | BindingFlags.Instance)
                             .SetValue(ContentDatabase.Instance().AssetLoader,
-                                stream);
+                                nonStreamableAssets);
                     // QuickRefresh runs after all tables are filled, so the content loader sees
                     // the new weapons, props, moves, bases and voices in one pass.
                     ServiceLocator.GetService<CustomContentLoaderModIO>().QuickRefresh();
@@ -304,32 +288,32 @@ namespace MonkeyKing
                     scenesManger.AddComponent<ScenesManager>();
                     // Both armor moves are cloned from this stripped jump move. They differ only
                     // in the armor component and its health, 50 here and 100 for the second.
-                    GameObject move1 = CreateNewMove("PerMove");
-                    GameObject pehelper = MyPool.AddObject("弹反护甲", move1, true, HideFlags.DontSave, null, 20046816, true);
+                    GameObject armorMove = CreateNewMove("PerMove");
+                    GameObject parryArmor = MyPool.AddObject("弹反护甲", armorMove, true, HideFlags.DontSave, null, 20046816, true);
                     // The Unlock tag ties each armor move to the 齐天大圣 unlock, so in the unit
                     // editor it appears only where that key is unlocked.
-                    pehelper.GetComponentInChildren<SpecialAbility>().tags = new List<CharacterItem.Tag>()
+                    parryArmor.GetComponentInChildren<SpecialAbility>().tags = new List<CharacterItem.Tag>()
                     {
                         new CharacterItem.Tag()
                         {
                             tagType = CharacterItem.TagType.Unlock, value = "齐天大圣"
                         }
                     };
-                    pehelper.AddComponent<MonkeyArmor>().armorhealth = 50;
-                    GameObject pe = MyPool.AddObject("猴王护甲",move1,true,HideFlags.DontSave, null, 20046819, true);
-                    pe.GetComponentInChildren<SpecialAbility>().tags = new List<CharacterItem.Tag>() { 
+                    parryArmor.AddComponent<MonkeyArmor>().armorhealth = 50;
+                    GameObject kingArmor = MyPool.AddObject("猴王护甲",armorMove,true,HideFlags.DontSave, null, 20046819, true);
+                    kingArmor.GetComponentInChildren<SpecialAbility>().tags = new List<CharacterItem.Tag>() { 
                         new CharacterItem.Tag()
                         {
                             tagType = CharacterItem.TagType.Unlock, value = "齐天大圣"
                         } 
                     };
-                    pe.AddComponent<MonkeyKingArmor>().armorhealth = 100;
+                    kingArmor.AddComponent<MonkeyKingArmor>().armorhealth = 100;
                     // This is cloned from the Hover move with almost no lift (flightForce 0.0001).
                     // It appears to keep the component's other effects while adding no real
                     // flight.
-                    GameObject waa = MyPool.AddObject("不易摔倒",SLMALoader.SDic["moves"]["Hover"], true,
+                    GameObject steadyMove = MyPool.AddObject("不易摔倒",SLMALoader.SDic["moves"]["Hover"], true,
                         HideFlags.DontSave, null, 20046820, true);
-                    waa.GetComponentInChildren<Wings>().flightForce = 0.0001f;
+                    steadyMove.GetComponentInChildren<Wings>().flightForce = 0.0001f;
                     MyPool.GetObject("不易摔倒").GetComponentInChildren<SpecialAbility>().tags =
                         new List<CharacterItem.Tag>()
                         {
@@ -367,14 +351,14 @@ namespace MonkeyKing
                 mainmaterial.renderQueue = 3000;
                 if (gameObject.GetComponentInChildren<TeamColor>())
                     UnityEngine.Object.Destroy(gameObject.GetComponentInChildren<TeamColor>());
-                var renderer = gameObject.GetComponentsInChildren<Renderer>();
-                for (int i = 0; i < renderer.Length; i++)
+                var renderers = gameObject.GetComponentsInChildren<Renderer>();
+                for (int i = 0; i < renderers.Length; i++)
                 {
-                    Material[] bm = renderer[i].materials;
-                    if (index < bm.Length)
+                    Material[] materials = renderers[i].materials;
+                    if (index < materials.Length)
                     {
-                        bm[index] = mainmaterial;
-                        renderer[i].materials = bm;
+                        materials[index] = mainmaterial;
+                        renderers[i].materials = materials;
                         break;
                     }
                 }
@@ -433,29 +417,29 @@ namespace MonkeyKing
             /// Every condition of the given type is overwritten, not just the first. A new
             /// condition is appended only when none match.
             /// </summary>
-            public static void SetMoveConditionalValue(this ConditionalEventInstance gameObject, EventCondition.ConditionType type, EventCondition.ValueType valuet, float value)
+            public static void SetMoveConditionalValue(this ConditionalEventInstance eventInstance, EventCondition.ConditionType type, EventCondition.ValueType valueType, float value)
             {
                 bool found = false;
-                foreach (var item3 in gameObject.conditions)
+                foreach (var condition in eventInstance.conditions)
                 {
-                    if (item3.conditionType == type)
+                    if (condition.conditionType == type)
                     {
-                        item3.valueType = valuet;
-                        item3.value = value;
+                        condition.valueType = valueType;
+                        condition.value = value;
                         found = true;
                     }
                 }
 
                 if (!found)
                 {
-                    var liststs = gameObject.conditions.ToList();
-                    liststs.Add(new EventCondition()
+                    var conditions = eventInstance.conditions.ToList();
+                    conditions.Add(new EventCondition()
                     {
                         conditionType = type,
-                        valueType = valuet,
+                        valueType = valueType,
                         value = value
                     });
-                    gameObject.conditions = liststs.ToArray();
+                    eventInstance.conditions = conditions.ToArray();
                 }
             }
             /// <summary>
@@ -465,29 +449,29 @@ namespace MonkeyKing
             /// </summary>
             public static bool LoadAssetBundle(SLMABundleMod mod,string name)
             {
-                AssetBundle mod1 = mod.GetAssetBundle(name);
-                if(!mod1)return false;
-                foreach (var moditem in mod1.LoadAllAssets<GameObject>())
+                AssetBundle bundle = mod.GetAssetBundle(name);
+                if(!bundle)return false;
+                foreach (var moditem in bundle.LoadAllAssets<GameObject>())
                 {
                     // The null comparison is used because IDatabaseEntity is an interface, so
                     // Unity's implicit bool conversion does not apply to it.
                     if (moditem.GetComponentInChildren<IDatabaseEntity>() != null)
                     {
-                        IDatabaseEntity reftype = moditem.GetComponentInChildren<IDatabaseEntity>();
-                        Dictionary<DatabaseID, GameObject> dic2 = new Dictionary<DatabaseID, GameObject>();
+                        IDatabaseEntity entity = moditem.GetComponentInChildren<IDatabaseEntity>();
+                        Dictionary<DatabaseID, GameObject> table = new Dictionary<DatabaseID, GameObject>();
 
-                        if (reftype is WeaponItem)
-                            dic2 = HelpLibrary.m_weapons;
-                        else if (reftype is SpecialAbility)
-                            dic2 = HelpLibrary.m_combatMoves;
-                        else if (reftype is PropItem)
-                            dic2 = HelpLibrary.m_characterProps;
-                        else if (reftype is Unit)
-                            dic2 = HelpLibrary.m_unitBases;
-                        else if (reftype is ProjectileEntity)
-                            dic2 = HelpLibrary.m_projectiles;
+                        if (entity is WeaponItem)
+                            table = HelpLibrary.m_weapons;
+                        else if (entity is SpecialAbility)
+                            table = HelpLibrary.m_combatMoves;
+                        else if (entity is PropItem)
+                            table = HelpLibrary.m_characterProps;
+                        else if (entity is Unit)
+                            table = HelpLibrary.m_unitBases;
+                        else if (entity is ProjectileEntity)
+                            table = HelpLibrary.m_projectiles;
                         Debug.Log("[FhpSlib]Load:"+moditem.GetComponentInChildren<IDatabaseEntity>().Entity.Name);
-                        dic2.Add(moditem.GetComponentInChildren<IDatabaseEntity>().Entity.GUID, moditem.gameObject);
+                        table.Add(moditem.GetComponentInChildren<IDatabaseEntity>().Entity.GUID, moditem.gameObject);
                         Dictionary<DatabaseID, UnityEngine.Object> assetlist =
                             (Dictionary<DatabaseID, UnityEngine.Object>) typeof(AssetLoader)
                                 .GetField("m_nonStreamableAssets",
@@ -498,25 +482,25 @@ namespace MonkeyKing
                         typeof(AssetLoader)
                             .GetField("m_nonStreamableAssets", BindingFlags.NonPublic | BindingFlags.Instance)
                             .SetValue(ContentDatabase.Instance().AssetLoader, assetlist);
-                        if (reftype is WeaponItem)
-                            HelpLibrary.m_weapons = dic2;
-                        else if (reftype is SpecialAbility)
-                            HelpLibrary.m_combatMoves = dic2;
-                        else if (reftype is PropItem)
-                            HelpLibrary.m_characterProps = dic2;
-                        else if (reftype is Unit)
-                            HelpLibrary.m_unitBases = dic2;
-                        else if (reftype is ProjectileEntity)
-                            HelpLibrary.m_projectiles = dic2;
+                        if (entity is WeaponItem)
+                            HelpLibrary.m_weapons = table;
+                        else if (entity is SpecialAbility)
+                            HelpLibrary.m_combatMoves = table;
+                        else if (entity is PropItem)
+                            HelpLibrary.m_characterProps = table;
+                        else if (entity is Unit)
+                            HelpLibrary.m_unitBases = table;
+                        else if (entity is ProjectileEntity)
+                            HelpLibrary.m_projectiles = table;
                     }
                 }
 
                 // Blueprints and factions are registered after the GameObjects, so their
                 // references to bases and weapons can already be resolved through the loader.
-                foreach (var moditem in mod1.LoadAllAssets<UnitBlueprint>())
+                foreach (var moditem in bundle.LoadAllAssets<UnitBlueprint>())
                 {
-                    Dictionary<DatabaseID, UnitBlueprint> dic2 =  HelpLibrary.m_unitBlueprints;
-                    dic2.Add(moditem.Entity.GUID, moditem);
+                    Dictionary<DatabaseID, UnitBlueprint> table =  HelpLibrary.m_unitBlueprints;
+                    table.Add(moditem.Entity.GUID, moditem);
                     Dictionary<DatabaseID, UnityEngine.Object> assetlist =
                         (Dictionary<DatabaseID, UnityEngine.Object>) typeof(AssetLoader)
                             .GetField("m_nonStreamableAssets", BindingFlags.NonPublic | BindingFlags.Instance)
@@ -525,13 +509,13 @@ namespace MonkeyKing
                     typeof(AssetLoader)
                         .GetField("m_nonStreamableAssets", BindingFlags.NonPublic | BindingFlags.Instance)
                         .SetValue(ContentDatabase.Instance().AssetLoader, assetlist);
-                    HelpLibrary.m_unitBlueprints = dic2;
+                    HelpLibrary.m_unitBlueprints = table;
                 }
 
-                foreach (var moditem in mod1.LoadAllAssets<Faction>())
+                foreach (var moditem in bundle.LoadAllAssets<Faction>())
                 {
-                    Dictionary<DatabaseID, Faction> dic2 =  HelpLibrary.m_factions;
-                    dic2.Add(moditem.Entity.GUID, moditem);
+                    Dictionary<DatabaseID, Faction> table =  HelpLibrary.m_factions;
+                    table.Add(moditem.Entity.GUID, moditem);
                     Dictionary<DatabaseID, UnityEngine.Object> assetlist =
                         (Dictionary<DatabaseID, UnityEngine.Object>) typeof(AssetLoader)
                             .GetField("m_nonStreamableAssets", BindingFlags.NonPublic | BindingFlags.Instance)
@@ -540,7 +524,7 @@ namespace MonkeyKing
                     typeof(AssetLoader)
                         .GetField("m_nonStreamableAssets", BindingFlags.NonPublic | BindingFlags.Instance)
                         .SetValue(ContentDatabase.Instance().AssetLoader, assetlist);
-                    HelpLibrary.m_factions = dic2;
+                    HelpLibrary.m_factions = table;
                 }
                 return true;
             }
@@ -551,34 +535,34 @@ namespace MonkeyKing
                 // UnitSpawners the clone blueprint, so the asset must contain at least two.
                 var fenshen = mod.GetAssetBundle("Mod").LoadAsset<GameObject>("大圣分身");
 
-                var jingu = mod.GetAssetBundle("Mod").LoadAsset<GameObject>("超级棒").AddComponent<SuperStick>();
+                mod.GetAssetBundle("Mod").LoadAsset<GameObject>("超级棒").AddComponent<SuperStick>();
                 // The bundle's own blueprint named 齐天大圣 is used only as a source for the weapon
                 // and props. The unit shown in the game is the one created below in the Secret
                 // faction.
-                var bow = mod.GetAssetBundle("Mod").LoadAsset<UnitBlueprint>("齐天大圣");
-                UnitBlueprint archer = SLMATool.CreateUnit("齐天大圣",faction:SLMALoader.SDic["factions"]["Secret"],  icon: mod.GetAssetBundle("Mod").LoadAsset<Sprite>("齐天大圣icon黑白"));
+                var bundleBlueprint = mod.GetAssetBundle("Mod").LoadAsset<UnitBlueprint>("齐天大圣");
+                UnitBlueprint monkeyKing = SLMATool.CreateUnit("齐天大圣",faction:SLMALoader.SDic["factions"]["Secret"],  icon: mod.GetAssetBundle("Mod").LoadAsset<Sprite>("齐天大圣icon黑白"));
                 
-                archer.health = 1000;
-                archer.UnitBase = mod.GetAssetBundle("Mod").LoadAsset<GameObject>("齐天大圣");
-                archer.forceCost = 5000;
-                archer.RightWeapon = bow.RightWeapon;
-                archer.holdinigWithTwoHands = true;
-                archer.m_props = bow.m_props;
-                archer.massMultiplier = 5;
+                monkeyKing.health = 1000;
+                monkeyKing.UnitBase = mod.GetAssetBundle("Mod").LoadAsset<GameObject>("齐天大圣");
+                monkeyKing.forceCost = 5000;
+                monkeyKing.RightWeapon = bundleBlueprint.RightWeapon;
+                monkeyKing.holdinigWithTwoHands = true;
+                monkeyKing.m_props = bundleBlueprint.m_props;
+                monkeyKing.massMultiplier = 5;
                 // This unlock key matches modname. Changing one without the other may leave the
                 // unit locked.
-                archer.Entity.SetUnlockKey("MonkeyKing");
-                archer.sizeMultiplier = 1.2f;
-                archer.voiceBundle = mod.GetAssetBundle("Mod").LoadAsset<VoiceBundle>("大圣Voice");
+                monkeyKing.Entity.SetUnlockKey("MonkeyKing");
+                monkeyKing.sizeMultiplier = 1.2f;
+                monkeyKing.voiceBundle = mod.GetAssetBundle("Mod").LoadAsset<VoiceBundle>("大圣Voice");
                 // DeathRef and VocalRef are set through SLMA.s.SetField to match the new voice
                 // bundle. Setting voiceBundle alone would keep the references from the blueprint
                 // CreateUnit built.
-                SLMA.s.SetField(archer, "DeathRef", archer.voiceBundle.DeathRef);
-                SLMA.s.SetField(archer, "VocalRef", archer.voiceBundle.VocalRef);
+                SLMA.s.SetField(monkeyKing, "DeathRef", monkeyKing.voiceBundle.DeathRef);
+                SLMA.s.SetField(monkeyKing, "VocalRef", monkeyKing.voiceBundle.VocalRef);
 
                 // Validate runs after all stats and references are set, so anything it derives
                 // sees the final values.
-                archer.Validate();
+                monkeyKing.Validate();
                 mod.GetAssetBundle("Mod").LoadAsset<GameObject>("火眼金睛发射").GetComponentInChildren<SpecialAbility>().Entity.SpriteIcon = mod.GetAssetBundle("Mod").LoadAsset<Sprite>("火眼金睛图标");
                 mod.GetAssetBundle("Mod").LoadAsset<GameObject>("超级一棒").GetComponentInChildren<SpecialAbility>().Entity.SpriteIcon = mod.GetAssetBundle("Mod").LoadAsset<Sprite>("超级一棒");
 
@@ -589,15 +573,15 @@ namespace MonkeyKing
                 // The clone is created from the finished hero blueprint, so it copies health,
                 // weapon, props and voice before the overrides below. The hero's children are
                 // assigned later, so they are not copied.
-                UnitBlueprint archer2 = SLMATool.CreateUnit("齐天大圣-分身",archer,icon: mod.GetAssetBundle("Mod").LoadAsset<Sprite>("齐天大圣icon黑白"));
-                archer.targetingPriorityMultiplier = 0.8f;
-                archer2.targetingPriorityMultiplier = 1f;
-                archer2.health = 500;
-                archer2.damageMultiplier = 0.4f;
+                UnitBlueprint clone = SLMATool.CreateUnit("齐天大圣-分身",monkeyKing,icon: mod.GetAssetBundle("Mod").LoadAsset<Sprite>("齐天大圣icon黑白"));
+                monkeyKing.targetingPriorityMultiplier = 0.8f;
+                clone.targetingPriorityMultiplier = 1f;
+                clone.health = 500;
+                clone.damageMultiplier = 0.4f;
                 // These children are spawned with each hero: the two bundle abilities, the hover
                 // clone, the 猴王护甲 armor, and the clone spawner. The clone gets only the hover and
                 // the 50-health 弹反护甲 armor, so it cannot spawn more clones.
-                archer.objectsToSpawnAsChildren = new[]
+                monkeyKing.objectsToSpawnAsChildren = new[]
                 {
                     mod.GetAssetBundle("Mod").LoadAsset<GameObject>("火眼金睛发射"),
                     mod.GetAssetBundle("Mod").LoadAsset<GameObject>("超级一棒"),
@@ -605,26 +589,26 @@ namespace MonkeyKing
                     MyPool.GetObject("猴王护甲"),
                     fenshen
                 };
-                archer2.objectsToSpawnAsChildren = new[]
+                clone.objectsToSpawnAsChildren = new[]
                 {
                     MyPool.GetObject("不易摔倒"),
                     MyPool.GetObject("弹反护甲")
                 };
-                fenshen.GetComponentsInChildren<UnitSpawner>()[0].unitBlueprint = archer2;
-                fenshen.GetComponentsInChildren<UnitSpawner>()[1].unitBlueprint = archer2;
+                fenshen.GetComponentsInChildren<UnitSpawner>()[0].unitBlueprint = clone;
+                fenshen.GetComponentsInChildren<UnitSpawner>()[1].unitBlueprint = clone;
 
-                List<UnitBlueprint> unitreplace2 = new List<UnitBlueprint>();
+                List<UnitBlueprint> sortedUnits = new List<UnitBlueprint>();
 
                 // The faction's unit array is rebuilt sorted by cost, with the new hero among
                 // them. With forceCost 5000 the hero sits wherever that cost falls among the
                 // others. List.Sort is not stable, so units of equal cost may swap places.
                 foreach (var item in SLMALoader.SDic["factions"]["Secret"].Units)
                 {
-                    unitreplace2.Add(item);
+                    sortedUnits.Add(item);
                 }
 
-                unitreplace2.Sort((UnitBlueprint unit1, UnitBlueprint unit2) => unit1.GetUnitCost(true).CompareTo(unit2.GetUnitCost(true)));
-                SLMALoader.SDic["factions"]["Secret"].Units = unitreplace2.ToArray();
+                sortedUnits.Sort((UnitBlueprint unit1, UnitBlueprint unit2) => unit1.GetUnitCost(true).CompareTo(unit2.GetUnitCost(true)));
+                SLMALoader.SDic["factions"]["Secret"].Units = sortedUnits.ToArray();
             }
     }
 }
