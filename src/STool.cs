@@ -57,27 +57,27 @@ public static class STool
     /// Every renderer is given the same material array, so all of them end up with the same
     /// materials in the same slot order.
     /// </summary>
-    public static void RendererColorChanger(Renderer[] renderers, Material[] color)
+    public static void RendererColorChanger(Renderer[] renderers, Material[] materials)
     {
         for (int i = 0; i < renderers.Length; i++)
         {
-            renderers[i].materials = color;
+            renderers[i].materials = materials;
         }
     }
 
-    public static void RendererColorChanger(MeshRenderer[] renderers, Material[] color)
+    public static void RendererColorChanger(MeshRenderer[] renderers, Material[] materials)
     {
         for (int i = 0; i < renderers.Length; i++)
         {
-            renderers[i].materials = color;
+            renderers[i].materials = materials;
         }
     }
 
-    public static void RendererColorChanger(SkinnedMeshRenderer[] renderers, Material[] color)
+    public static void RendererColorChanger(SkinnedMeshRenderer[] renderers, Material[] materials)
     {
         for (int i = 0; i < renderers.Length; i++)
         {
-            renderers[i].materials = color;
+            renderers[i].materials = materials;
         }
     }
 
