@@ -3,7 +3,6 @@ using DM;
 using FhpSLib;
 using HarmonyLib;
 using Landfall.TABS;
-using System;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.SceneManagement;
